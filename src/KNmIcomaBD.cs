@@ -65,9 +65,9 @@ namespace KNmIcomaBD
         private String g_valueB;
 
         /// <summary>
-        /// Forwards to the service. On a communication or timeout error it logs in again and
-        /// retries exactly once. An exception from that retry leaves the method as raised and is
-        /// not wrapped in a COMException.
+        /// Forwards to the service. On a communication error it logs in again and retries exactly
+        /// once. An exception from that retry leaves the method as raised and is not wrapped in a
+        /// COMException. A timeout is not retried, as the server may have applied the delta.
         /// </summary>
         public Object AS_ApplyUpdates(String ProviderName, Object Delta, int MaxErrors, out int ErrorCount, ref Object OwnerData)
         {
@@ -97,14 +97,12 @@ namespace KNmIcomaBD
                 else
                     return tmp;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException executionException)
             {
+                // The channel is rebuilt for the next call, and the timeout is reported with the
+                // inactivity text.
                 InicializaServer();
-                tmp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (tmp == null)
-                    return System.DBNull.Value;
-                else
-                    return tmp;
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + Message);
             }
             catch (Exception ex)
             {

@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text.RegularExpressions;
+using System.Threading;
 using KNmIcomaBD;
 using Xunit;
 
@@ -104,6 +107,40 @@ namespace KNmIcomaBD.Tests
             Assert.Equal(DBNull.Value, backEnd.AS_ApplyUpdates("Empleados", "delta", 3, out errorCount, ref ownerData));
             Assert.Equal(0, errorCount);
             Assert.Equal("ana||AS_ApplyUpdates|Empleados|delta|3|", ownerData);
+        }
+
+        /// <summary>Records what the server prints, and holds each AS_ApplyUpdates for three seconds.</summary>
+        private class SlowApplyWriter : StringWriter
+        {
+            public override void WriteLine(string value)
+            {
+                base.WriteLine(value);
+                if (value.Contains("|AS_ApplyUpdates|"))
+                    Thread.Sleep(3000);
+            }
+        }
+
+        [Fact]
+        public void AS_ApplyUpdates_TimedOut_IsNotAppliedAgain()
+        {
+            Login();
+            var channel = (IContextChannel)typeof(KNmIcoma).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(backEnd);
+            channel.OperationTimeout = TimeSpan.FromSeconds(1);
+            TextWriter console = Console.Out;
+            var served = new SlowApplyWriter();
+            Console.SetOut(served);
+            try
+            {
+                int errorCount;
+                object ownerData = null;
+                var failure = Assert.Throws<COMException>(() => backEnd.AS_ApplyUpdates("Empleados", "delta", 3, out errorCount, ref ownerData));
+                Assert.Equal(typeof(TimeoutException).FullName + Inactivity, failure.Message);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Single(Regex.Matches(served.ToString(), "AS_ApplyUpdates"));
         }
 
         [Fact]
