@@ -63,6 +63,10 @@ namespace KNmIcomaBD
         /// </summary>
         private String g_valueA;
         private String g_valueB;
+        /// <summary>
+        /// The last company the server accepted through AsignaEmpresa, chosen again on a reconnect.
+        /// </summary>
+        private object g_empresa;
 
         /// <summary>
         /// Forwards to the service. On a communication error it logs in again and retries exactly
@@ -502,6 +506,7 @@ namespace KNmIcomaBD
             {
                 Object[] dispArgs1 = (Object[])pDataIN;
                 com.AsignaEmpresa(dispArgs1);
+                g_empresa = dispArgs1;
             }
             catch (System.ServiceModel.FaultException executionException)
             {
@@ -573,11 +578,10 @@ namespace KNmIcomaBD
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
-        /// Rebuilds the channel from the stored endpoint values and repeats the stored login. Only
-        /// the login is replayed. A company chosen earlier through AsignaEmpresa is not sent again
-        /// on the new session. A return of 1 from ProgramLogin ends the retry with the server's
-        /// error text. If no login has happened yet, g_data_in is null and the replayed login has
-        /// no data to send.
+        /// Rebuilds the channel from the stored endpoint values, repeats the stored login and then
+        /// the company last chosen through AsignaEmpresa, if any. A return of 1 from ProgramLogin
+        /// ends the retry with the server's error text. If no login has happened yet, g_data_in is
+        /// null and the replayed login has no data to send.
         /// </summary>
         private void InicializaServer()
         {
@@ -589,6 +593,8 @@ namespace KNmIcomaBD
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
+            if (g_empresa != null)
+                AsignaEmpresa(g_empresa);
 
         }
 

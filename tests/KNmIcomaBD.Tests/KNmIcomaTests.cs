@@ -290,7 +290,7 @@ namespace KNmIcomaBD.Tests
         }
 
         [Fact]
-        public void LostSession_ReconnectingCallsLogInAgain_GenericReportsInactivity()
+        public void LostSession_ReconnectingCallsLogInAndChooseCompanyAgain_GenericReportsInactivity()
         {
             Login();
             backEnd.AsignaEmpresa(new object[] { "EMP1" });
@@ -298,12 +298,12 @@ namespace KNmIcomaBD.Tests
             int recsOut;
             object parameters = "p";
             object ownerData = null;
-            Assert.Equal("ana||AS_GetRecords|Empleados|-1|0|select|p|", backEnd.AS_GetRecords("Empleados", -1, out recsOut, 0, "select", ref parameters, ref ownerData));
+            Assert.Equal("ana|EMP1|AS_GetRecords|Empleados|-1|0|select|p|", backEnd.AS_GetRecords("Empleados", -1, out recsOut, 0, "select", ref parameters, ref ownerData));
             RestartHost();
             object dataOut;
             string error;
             Assert.Equal(0, backEnd.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
-            Assert.Equal(new object[] { "ana||EjecutarSQL|select 1" }, (object[])dataOut);
+            Assert.Equal(new object[] { "ana|EMP1|EjecutarSQL|select 1" }, (object[])dataOut);
             RestartHost();
             var failure = Assert.Throws<COMException>(() => backEnd.Generic(new object[] { "a" }, out dataOut));
             Assert.Matches("^System\\.[A-Za-z.]+Exception" + Inactivity + "$", failure.Message);
