@@ -602,8 +602,10 @@ namespace KNmIcomaBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call builds a new channel and replaces the old one. The values are stored first
-            // so a later reconnect uses these same arguments.
+            // Each call aborts the old channel and builds a new one in its place. The values are
+            // stored first so a later reconnect uses these same arguments.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = (new ServiceWrapper<ServiceReference.IKNmIcomaWCF>(valueA, valueB)).Channel;
         }
 
