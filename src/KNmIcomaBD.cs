@@ -13,7 +13,7 @@ namespace KNmIcomaBD
     [Guid("C192DBF9-3D33-4411-83FB-7FCAA8C4D792")]
     public interface IKNmIcoma
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
@@ -61,8 +61,8 @@ namespace KNmIcomaBD
         /// These two values are kept so InicializaServer can rebuild the channel with the same
         /// arguments.
         /// </summary>
-        private String g_valueA;
-        private String g_valueB;
+        private String g_servidor;
+        private String g_servicio;
         /// <summary>
         /// The last company the server accepted through AsignaEmpresa, chosen again on a reconnect.
         /// </summary>
@@ -586,7 +586,7 @@ namespace KNmIcomaBD
         private void InicializaServer()
         {
             
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             // Calls the public ProgramLogin, so a connection error during the re-login returns 0
             // instead of throwing. The retry that follows then meets the failure itself.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -598,15 +598,15 @@ namespace KNmIcomaBD
 
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String pStServidor, String pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_servicio = pStServicio;
             // Each call aborts the old channel and builds a new one in its place. The values are
             // stored first so a later reconnect uses these same arguments.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<ServiceReference.IKNmIcomaWCF>(valueA, valueB)).Channel;
+            com = (new ServiceWrapper<ServiceReference.IKNmIcomaWCF>(pStServidor, pStServicio)).Channel;
         }
 
 

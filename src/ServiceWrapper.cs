@@ -10,11 +10,11 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        /// <param name="valueA">The server as host:port.</param>
-        /// <param name="valueB">The service's name.</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="server">The server as host:port.</param>
+        /// <param name="service">The service's name.</param>
+        public ServiceWrapper(string server, string service)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + valueA + "/" + valueB);
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + server + "/" + service);
             Channel = factory.CreateChannel();
         }
     }
