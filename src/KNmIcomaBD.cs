@@ -106,7 +106,7 @@ namespace KNmIcomaBD
                 // The channel is rebuilt for the next call, and the timeout is reported with the
                 // inactivity text.
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -200,9 +200,8 @@ namespace KNmIcomaBD
             }
             catch (TimeoutException executionException)
             {
-                // This uses the Message field, the fixed inactivity text, not the exception's own
-                // message.
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + Message);
+                // This uses the fixed inactivity text, not the exception's own message.
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -227,7 +226,7 @@ namespace KNmIcomaBD
             }
             catch (TimeoutException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -251,7 +250,7 @@ namespace KNmIcomaBD
             }
             catch (TimeoutException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -276,7 +275,7 @@ namespace KNmIcomaBD
             }
             catch (TimeoutException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -304,7 +303,7 @@ namespace KNmIcomaBD
             }
             catch (TimeoutException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -384,11 +383,11 @@ namespace KNmIcomaBD
             {
                 // Connection and timeout errors are not retried here. The client gets the type
                 // name followed by the inactivity text.
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -410,11 +409,11 @@ namespace KNmIcomaBD
             {
                 // Two spaces separate the type name from the text in this method and in the
                 // methods below it.
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -435,11 +434,11 @@ namespace KNmIcomaBD
             }
             catch (System.ServiceModel.CommunicationException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -462,11 +461,11 @@ namespace KNmIcomaBD
             }
             catch (System.ServiceModel.CommunicationException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -488,11 +487,11 @@ namespace KNmIcomaBD
             }
             catch (System.ServiceModel.CommunicationException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -514,11 +513,11 @@ namespace KNmIcomaBD
             }
             catch (System.ServiceModel.CommunicationException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException executionException)
             {
-                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(executionException.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -575,7 +574,7 @@ namespace KNmIcomaBD
         /// The fixed text sent to COM clients when a channel has dropped or timed out and no retry
         /// is made.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
         /// Rebuilds the channel from the stored endpoint values, repeats the stored login and then
