@@ -370,9 +370,9 @@ namespace KNmIcomaBD
                 dispArgs = (Object[])pDataIN;
             try
             {
-                Object[] otro;
-                int retorno = com.Generic(dispArgs, out otro);
-                pDataOUT = otro;
+                Object[] dispArgs2;
+                int retorno = com.Generic(dispArgs, out dispArgs2);
+                pDataOUT = dispArgs2;
                 return retorno;
             }
             catch (System.ServiceModel.FaultException executionException)
