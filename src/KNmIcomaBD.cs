@@ -478,8 +478,7 @@ namespace KNmIcomaBD
             try
             {
                 Object[] dispArgs1 = (Object[])pDataIN;
-                int retorno = com.GenerarRMT(dispArgs1);
-                return retorno;
+                return com.GenerarRMT(dispArgs1);
             }
             catch (System.ServiceModel.FaultException executionException)
             {
@@ -626,7 +625,7 @@ namespace KNmIcomaBD
                     return;
                 }
 
-                ((ICommunicationObject)((IClientChannel)com)).Close();
+                ((IClientChannel)com).Close();
             }
         }
 
